@@ -18,6 +18,7 @@ using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using UnityEngine.SceneManagement;
 using CodeStage.AntiCheat.ObscuredTypes;
+using CLeaderboardData = LeaderboardScript.CLeaderboardData;
 
 public class CLeaderboard: MonoBehaviour
 {
@@ -161,7 +162,7 @@ public class CLeaderboard: MonoBehaviour
                     string Name = entry.UserName;
                     // The score is read from the entry's "Score" field and cast to int.
                     int Score = (int)entry.GetNumberValue("Score");
-                    Leaderboard.Add(new CLeaderboardData(Rank, Name, Score));
+                    Leaderboard.Add(new CLeaderboardData(Rank, string.Empty, Name, string.Empty, Score));
                 }
 
                 // Content height is row count times spacing, e.g. 25 entries × 80 = 2000, so the
