@@ -1,7 +1,7 @@
 /*
  * Starts the program at "FirstScene" with the user's settings, passes the user's actions in and
  * prints what a player would see: the scene, every active non-empty text with its path, the
- * sprites shown, and the new log lines.
+ * sprites and buttons shown, and the new log lines.
  */
 using System;
 using System.Collections;
@@ -91,7 +91,8 @@ public static class Host
     /// <summary>
     /// One action: "wait SECONDS", "call Component[:N].Method [argument]" (what a button's
     /// OnClick does, on the N-th active one) or "toggle Component.Field INDEX" (turns that toggle
-    /// of the list on and the others off). A call or toggle is followed by one frame.
+    /// of the list on and the others off). A call or toggle is followed by one frame, and one more
+    /// when it loaded a scene.
     /// </summary>
     public static void Run(string _Line)
     {
@@ -116,11 +117,18 @@ public static class Host
         {
             IList Toggles = (IList)Owner.GetType().GetField(Target[1]).GetValue(Owner);
             int Chosen = int.Parse(Words[2]);
+            if (!((Toggle)Toggles[Chosen]).interactable) throw new ArgumentException(Target[1] + " " + Chosen + " is not interactable");
             for (int Index = 0; Index < Toggles.Count; Index++) if (Index != Chosen) ((Toggle)Toggles[Index]).isOn = false;
             ((Toggle)Toggles[Chosen]).isOn = true;
         }
         else throw new ArgumentException("Unknown action " + Words[0]);
+        string Scene = Engine.SceneName;
         Engine.Step();
+        if (Scene != Engine.SceneName)
+        {
+            // A new scene is shown once its scripts have started.
+            Engine.Step();
+        }
     }
 
     public static string Describe()
@@ -134,6 +142,7 @@ public static class Host
                 string Text = Part is Text Plain ? Plain.text : Part is TMPro.TextMeshProUGUI Pro ? Pro.text : null;
                 if (!string.IsNullOrEmpty(Text)) Result.AppendLine("  " + PathOf(Item.transform) + ": " + Text);
                 if (Part is Image Picture && Picture.sprite) Result.AppendLine("  " + PathOf(Item.transform) + " [sprite " + Picture.sprite.name + "]");
+                if (Part is Button) Result.AppendLine("  " + PathOf(Item.transform) + " [button]");
                 if (Part is RawImage Raw && Raw.texture) Result.AppendLine("  " + PathOf(Item.transform) + " [texture " + Raw.texture.width + "x" + Raw.texture.height + "]");
             }
         }

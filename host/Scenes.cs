@@ -40,6 +40,13 @@ public static class Scenes
         {
             ((FirstSceneScript)_Roots[typeof(FirstSceneScript)]).SlotSceneName = "Slot1";
         }
+        if (_Roots.ContainsKey(typeof(UpdateControllerScript)))
+        {
+            UpdateControllerScript Update = (UpdateControllerScript)_Roots[typeof(UpdateControllerScript)];
+            Update.MessageText.transform.SetParent(Update.ContentParent.transform);
+            Update.PlayAppButton.transform.SetParent(Update.ContentParent.transform);
+            Update.MessageRawImage.transform.SetParent(Update.ContentParent.transform);
+        }
         if (_Roots.ContainsKey(typeof(CMenuInfo)))
         {
             CMenuInfo Menu = (CMenuInfo)_Roots[typeof(CMenuInfo)];

@@ -7,6 +7,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.SceneManagement;
 using TMPro;
 using System;
 
@@ -44,6 +45,12 @@ public class CLobby : MonoBehaviour
 
     void Start()
     {
+        UserManager.Instance.CheckInternetConnection();
+        if (RequiredInternet && !UserManager.Instance.InternetExists)
+        {
+            SceneManager.LoadScene("InetNotAvaible");
+            return;
+        }
         GoogleAnalytic.LogEvent(Application.productName, "MainMenu", "Start", 1);
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
         GameObject.Find("MainCamera").GetComponent<Camera>().aspect = CSlotMachineBase.DisplayAspect;

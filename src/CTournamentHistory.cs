@@ -324,6 +324,7 @@ public class CTournamentHistory : MonoBehaviour
         {
             CHistoryData matchData = m_MatchesData[i];
             var _HistoryPanelObj = Instantiate(HistoryPanelBase);
+            _HistoryPanelObj.Init(UserManager.Instance.GetTournamentData(matchData.m_Type).m_Name, matchData.m_PendingTime, matchData.m_Date, matchData.m_Place, matchData.m_Prize, i * HistoryPanelOffsetY, matchData.m_ShowTakeButton, matchData.m_ID, HistoryPage.content, null, this);
         }
     }
 

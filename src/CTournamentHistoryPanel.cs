@@ -19,6 +19,7 @@ public class CTournamentHistoryPanel : MonoBehaviour
 
     private float m_PendingTime;
     private TournamentHistoryControllerScript m_ParentMenu;
+    private CTournamentHistory m_HistoryScreen;
     private string m_ID;
     private int m_Prize;
     private int m_Place;
@@ -33,9 +34,11 @@ public class CTournamentHistoryPanel : MonoBehaviour
         bool _ShowTakeButton,
         string _ID,
         RectTransform _ParentPage,
-        TournamentHistoryControllerScript _ParentMenu)
+        TournamentHistoryControllerScript _ParentMenu,
+        CTournamentHistory _HistoryScreen = null)
     {
         m_ParentMenu = _ParentMenu;
+        m_HistoryScreen = _HistoryScreen;
 
         m_PendingTime = _PendingTime;
         m_ID = _ID;
@@ -68,14 +71,28 @@ public class CTournamentHistoryPanel : MonoBehaviour
         } 
         if (m_PendingTime <= 0)
         {
-            m_ParentMenu.UpdateHistory();
+            if (m_HistoryScreen)
+            {
+                m_HistoryScreen.UpdateHistory();
+            }
+            else
+            {
+                m_ParentMenu.UpdateHistory();
+            }
         }
     }
 
     public void OnTakePrizeButtonClick()
     {
-        m_ParentMenu.MenuController.PlaySoundButtonClick();
-        m_ParentMenu.TakePrize(m_ID, m_Prize, m_Place);
+        if (m_HistoryScreen)
+        {
+            m_HistoryScreen.TakePrize(m_ID, m_Prize, m_Place);
+        }
+        else
+        {
+            m_ParentMenu.MenuController.PlaySoundButtonClick();
+            m_ParentMenu.TakePrize(m_ID, m_Prize, m_Place);
+        }
         TakeButton.gameObject.SetActive(false);
         PrizeText.gameObject.SetActive(true);
     }

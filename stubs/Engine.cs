@@ -90,7 +90,8 @@ namespace UnityEngine
 
   public class Object
   {
-    public string name = "";
+    [NonSerialized] string m_Name = "";
+    public virtual string name { get { return m_Name; } set { m_Name = value; } }
     [NonSerialized] internal bool m_Destroyed;
 
     internal virtual void MarkDestroyed() { m_Destroyed = true; }
@@ -136,7 +137,7 @@ namespace UnityEngine
       for (Type T = _Source.GetType(); T != typeof(Object); T = T.BaseType)
         foreach (FieldInfo Field in T.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
         {
-          if (Field.IsNotSerialized || Field.Name == "name") continue;
+          if (Field.IsNotSerialized) continue;
           object Value = Field.GetValue(_Source);
           if (Value is Object Item && _Map.TryGetValue(Item, out Object Mapped)) Value = Mapped;
           else if (Value is IList List && !(Value is Array))
@@ -188,7 +189,6 @@ namespace UnityEngine
     void Attach(Component _Component)
     {
       _Component.gameObject = this;
-      _Component.name = name;
       m_Components.Add(_Component);
     }
 
@@ -282,6 +282,7 @@ namespace UnityEngine
     [NonSerialized] GameObject m_GameObject;
     public GameObject gameObject { get { return m_GameObject; } internal set { m_GameObject = value; } }
     public RectTransform transform { get { return m_GameObject.transform; } }
+    public override string name { get { return m_GameObject == null ? base.name : m_GameObject.name; } set { m_GameObject.name = value; } }
     public T GetComponent<T>() where T : class { return m_GameObject.GetComponent<T>(); }
     internal override void MarkDestroyed()
     {
@@ -482,25 +483,29 @@ namespace UnityEngine
     }
   }
 
-  /// <summary>Reads file:// addresses and http addresses on this machine; any other host fails.</summary>
+  /// <summary>Reads file:// addresses and http addresses on this machine, at once, so that a run
+  /// does not depend on the clock; any other host fails.</summary>
   public class WWW : YieldInstruction, IDisposable
   {
-    readonly System.Threading.Tasks.Task<byte[]> m_Task;
     readonly string m_Url;
+    readonly byte[] m_Bytes;
 
     public WWW(string _Url)
     {
       m_Url = _Url;
       Debug.Log("WWW: " + _Url);
       Uri Address = new Uri(_Url);
-      if (Address.IsFile) m_Task = System.Threading.Tasks.Task.FromResult(File.Exists(Address.LocalPath) ? File.ReadAllBytes(Address.LocalPath) : null);
-      else if (Address.IsLoopback) m_Task = new System.Net.Http.HttpClient().GetByteArrayAsync(Address);
-      else m_Task = System.Threading.Tasks.Task.FromResult<byte[]>(null);
+      try
+      {
+        if (Address.IsFile) m_Bytes = File.ReadAllBytes(Address.LocalPath);
+        else if (Address.IsLoopback) m_Bytes = new System.Net.Http.HttpClient().GetByteArrayAsync(Address).GetAwaiter().GetResult();
+      }
+      catch (Exception) { m_Bytes = null; }
     }
 
-    public bool isDone { get { return m_Task.IsCompleted; } }
-    public string error { get { return !isDone ? null : m_Task.IsCompletedSuccessfully && m_Task.Result != null ? null : "cannot load " + m_Url; } }
-    public byte[] bytes { get { return error == null ? m_Task.Result : new byte[0]; } }
+    public bool isDone { get { return true; } }
+    public string error { get { return m_Bytes == null ? "cannot load " + m_Url : null; } }
+    public byte[] bytes { get { return m_Bytes ?? new byte[0]; } }
     public Texture2D texture
     {
       get { Texture2D Result = new Texture2D(2, 2) { name = Path.GetFileName(new Uri(m_Url).LocalPath) }; LoadImageIntoTexture(Result); return Result; }
