@@ -46,6 +46,7 @@ public static class Scenes
             Update.MessageText.transform.SetParent(Update.ContentParent.transform);
             Update.PlayAppButton.transform.SetParent(Update.ContentParent.transform);
             Update.MessageRawImage.transform.SetParent(Update.ContentParent.transform);
+            Update.ContentParent.SetActive(false);
         }
         if (_Roots.ContainsKey(typeof(CMenuInfo)))
         {
@@ -93,7 +94,7 @@ public static class Scenes
             foreach (FieldInfo Field in OwnerType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 bool Serialized = Field.IsPublic || Field.IsDefined(typeof(SerializeField));
-                if (!Serialized || Field.IsNotSerialized || Field.IsDefined(typeof(HideInInspector)))
+                if (!Serialized || Field.IsDefined(typeof(NonSerializedAttribute)) || Field.IsDefined(typeof(HideInInspector)))
                 {
                     continue;
                 }

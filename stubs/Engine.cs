@@ -137,7 +137,7 @@ namespace UnityEngine
       for (Type T = _Source.GetType(); T != typeof(Object); T = T.BaseType)
         foreach (FieldInfo Field in T.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
         {
-          if (Field.IsNotSerialized) continue;
+          if (Field.IsDefined(typeof(NonSerializedAttribute))) continue;
           object Value = Field.GetValue(_Source);
           if (Value is Object Item && _Map.TryGetValue(Item, out Object Mapped)) Value = Mapped;
           else if (Value is IList List && !(Value is Array))
