@@ -205,3 +205,45 @@ public class LobbyTests
         Assert.Equal("1,000", Host.Find<CTournamentButton>().EntryCostText.text);
     }
 }
+
+public class LobbyToolsTests
+{
+    [Theory]
+    [InlineData(3, 40, -2.46f)]
+    [InlineData(7, 1, -2.17f)]
+    [InlineData(8, 90, 0f)]
+    public void DebugScreenPresetSetsAngleAndCameraAfterTheLobbyReloads(int _Index, int _Angle, float _Z)
+    {
+        Play.ToLobby();
+        Play.Do("call DebugControllerScript.ScreenButtonPressed " + _Index, "wait 0.2");
+
+        Assert.Equal(_Index, UserManager.Instance.UISettingsIndex);
+        DebugControllerScript Debug = Host.Find<DebugControllerScript>();
+        Assert.Equal(_Angle, Debug.UISettings.Angle);
+        Assert.Equal(_Z, Debug.MainCamera.transform.localPosition.z);
+    }
+
+    [Fact]
+    public void DebugAdButtonsReachTheAdsAndAddCreditsSaves()
+    {
+        Play.ToLobby();
+        Play.Do("call DebugControllerScript.ButtonLinkPressed", "call DebugControllerScript.ButtonShowVideoPressed", "call DebugControllerScript.ButtonShowBannerPressed");
+        Assert.True(Play.Logged("Ads ShowVideo CALLBACK: Value=False") && Play.Logged("Ads Banner: Show"));
+        Assert.Equal("Banner: Show", Host.Find<DebugControllerScript>().DebugText.text);
+
+        Play.Do("call DebugControllerScript.Add1MCredits");
+        Assert.Equal(1001000, ObscuredPrefs.GetInt("Credits"));
+        Assert.Equal("1,001,000", Host.Find<MenuControllerScript>().CreditsText.text);
+    }
+
+    [Fact]
+    public void FavoritesFindOnlyListedSlots()
+    {
+        Play.ToLobby();
+        FavoritesControllerScript Favorites = Host.Find<FavoritesControllerScript>();
+        Assert.False(Favorites.FindedSlotInFavoritesList("Slot1"));
+        Favorites.FavoritesSlotList.Add("Slot1");
+        Assert.True(Favorites.FindedSlotInFavoritesList("Slot1"));
+        Assert.False(Favorites.FindedSlotInFavoritesList("slot1"));
+    }
+}
