@@ -323,8 +323,6 @@ namespace UnityEngine
       Result.Resume();
       return Result;
     }
-
-    public void StopAllCoroutines() { Engine.m_Coroutines.RemoveAll(x => x.m_Owner == this); }
   }
 
   public class YieldInstruction { }
@@ -554,7 +552,6 @@ namespace UnityEngine
     static System.Random s_Random = new System.Random(0);
     public static void InitState(int _Seed) { s_Random = new System.Random(_Seed); }
     public static int Range(int _Min, int _Max) { return s_Random.Next(_Min, _Max); }
-    public static float value { get { return (float)s_Random.NextDouble(); } }
   }
 
   public static class Time

@@ -26,7 +26,6 @@ namespace GameSparks.Core
     public string GetString(string _Key) { object Value = Get(_Key); return Value == null ? null : Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture); }
     public long? GetLong(string _Key) { object Value = Get(_Key); return Value is double || Value is long ? Convert.ToInt64(Value) : (long?)null; }
     public int? GetInt(string _Key) { long? Value = GetLong(_Key); return Value.HasValue ? (int)Value.Value : (int?)null; }
-    public double? GetNumber(string _Key) { object Value = Get(_Key); return Value is double || Value is long ? Convert.ToDouble(Value) : (double?)null; }
     public bool? GetBoolean(string _Key) { object Value = Get(_Key); return Value is bool Flag ? Flag : (bool?)null; }
     public GSData GetGSData(string _Key) { return Get(_Key) as GSData; }
     public List<GSData> GetGSDataList(string _Key)

@@ -29,7 +29,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     }
 
     public static bool HasKey(string _Key) { return Values.ContainsKey(_Key); }
-    public static void DeleteKey(string _Key) { Values.Remove(_Key); }
 
     public static void SetString(string _Key, string _Value) { Values[_Key] = _Value; }
     public static string GetString(string _Key, string _Default = "")

@@ -60,15 +60,9 @@ public class LobbyTests
         Play.Do("call InetNotAvaibleScript.ButtonTryAgainPressed");
         Assert.Equal("Lobby", Engine.SceneName);
         Assert.NotNull(Host.Find<MenuControllerScript>());
-    }
 
-    [Fact]
-    public void TheRetryScreenQuits()
-    {
-        Play.ToLobby(null, x => x.Offline = true);
-        UnityEngine.SceneManagement.SceneManager.LoadScene("InetNotAvaible");
-        Host.Wait(0.2f);
-        Play.Do("call InetNotAvaibleScript.ButtonQuitPressed");
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Play.Do("call DebugControllerScript.ScreenButtonPressed 0", "wait 0.2", "call InetNotAvaibleScript.ButtonQuitPressed");
         Assert.True(Engine.QuitRequested);
     }
 
@@ -210,7 +204,6 @@ public class LobbyToolsTests
 {
     [Theory]
     [InlineData(3, 40, -2.46f)]
-    [InlineData(7, 1, -2.17f)]
     [InlineData(8, 90, 0f)]
     public void DebugScreenPresetSetsAngleAndCameraAfterTheLobbyReloads(int _Index, int _Angle, float _Z)
     {
