@@ -117,9 +117,10 @@ public static class Host
         {
             IList Toggles = (IList)Owner.GetType().GetField(Target[1]).GetValue(Owner);
             int Chosen = int.Parse(Words[2]);
-            if (!((Toggle)Toggles[Chosen]).interactable) throw new ArgumentException(Target[1] + " " + Chosen + " is not interactable");
+            Toggle Clicked = (Toggle)Toggles[Chosen];
+            if (!Clicked.interactable || !Clicked.gameObject.activeInHierarchy) throw new ArgumentException(Target[1] + " " + Chosen + " is not shown or not interactable");
             for (int Index = 0; Index < Toggles.Count; Index++) if (Index != Chosen) ((Toggle)Toggles[Index]).isOn = false;
-            ((Toggle)Toggles[Chosen]).isOn = true;
+            Clicked.isOn = true;
         }
         else throw new ArgumentException("Unknown action " + Words[0]);
         string Scene = Engine.SceneName;

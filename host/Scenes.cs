@@ -40,6 +40,11 @@ public static class Scenes
         {
             ((FirstSceneScript)_Roots[typeof(FirstSceneScript)]).SlotSceneName = "Slot1";
         }
+        if (_Roots.ContainsKey(typeof(CTournamentsMenu)))
+        {
+            // Shown for the groups that the "Tournaments" property lists.
+            ((CTournamentsMenu)_Roots[typeof(CTournamentsMenu)]).TournamentTypeButtons.ForEach(x => x.gameObject.SetActive(false));
+        }
         if (_Roots.ContainsKey(typeof(UpdateControllerScript)))
         {
             UpdateControllerScript Update = (UpdateControllerScript)_Roots[typeof(UpdateControllerScript)];

@@ -65,7 +65,7 @@ public class ScreenTests
         Play.Do("call MenuControllerScript.SceneButtonPressed TournamentsMenu", "wait 0.3");
         CTournamentsMenu Menu = Host.Find<CTournamentsMenu>();
 
-        Assert.Equal(new[] { true, true, false }, Menu.TournamentTypeButtons.Take(3).Select(x => x.interactable));
+        Assert.Equal(new[] { "True True", "True True", "True False", "False True" }, Menu.TournamentTypeButtons.Select(x => x.gameObject.activeSelf + " " + x.interactable));
         Assert.Equal("Fifty players, big prizes.", Menu.TournamentDescriptionText.text);
         CTournamentButton[] Planks = Menu.TournamentPages[1].Rows<CTournamentButton>();
         Assert.Equal(new[] { "Big League 1,000 50,000", "Big League 500 25,000", "Big League 100 5,000" }, Planks.Select(x => x.NameText.text + " " + x.EntryCostText.text + " " + x.PrizePoolText.text));
