@@ -73,7 +73,7 @@ namespace UnityEngine
     internal static List<MonoBehaviour> ActiveBehaviours()
     {
       List<MonoBehaviour> Result = new List<MonoBehaviour>();
-      foreach (GameObject Root in Roots.ToList()) Root.Collect(Result, true);
+      foreach (GameObject Root in Roots.ToList()) Root.Collect(Result);
       return Result;
     }
 
@@ -247,11 +247,11 @@ namespace UnityEngine
       foreach (Transform Child in transform.m_Children.ToList()) Child.gameObject.WakeUp();
     }
 
-    internal void Collect(List<MonoBehaviour> _Result, bool _ActiveOnly)
+    internal void Collect(List<MonoBehaviour> _Result)
     {
-      if (_ActiveOnly && !activeInHierarchy) return;
+      if (!activeInHierarchy) return;
       foreach (Component Item in m_Components) if (Item is MonoBehaviour Behaviour) _Result.Add(Behaviour);
-      foreach (Transform Child in transform.m_Children.ToList()) Child.gameObject.Collect(_Result, _ActiveOnly);
+      foreach (Transform Child in transform.m_Children.ToList()) Child.gameObject.Collect(_Result);
     }
 
     internal GameObject CloneTree(Transform _Parent, Dictionary<Object, Object> _Map)

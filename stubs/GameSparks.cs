@@ -159,10 +159,11 @@ namespace GameSparks.Api.Requests
     /// <summary>An event key the data file lacks answers without errors and empty script data.</summary>
     public void Send(Action<LogEventResponse> _Callback)
     {
-      GSData Events = GSServer.Data.GetGSData("events") ?? new GSData();
+      GSData Data = GSServer.Data;
+      GSData Events = Data.GetGSData("events") ?? new GSData();
       LogEventResponse Response = new LogEventResponse { ScriptData = Events.GetGSData(m_EventKey) ?? new GSData() };
       GSServer.Answer("LogEvent " + m_EventKey + " " + string.Join(" ", m_Attributes), Response, _Callback);
-      GSData Found = GSServer.Data.GetGSData("matchFound");
+      GSData Found = Data.GetGSData("matchFound");
       if (m_EventKey == "CREATE_MATCH" && Found != null)
         Engine.Later(() => Engine.Later(() => { if (MatchFoundMessage.Listener != null) MatchFoundMessage.Listener(new MatchFoundMessage { MatchId = Found.GetString("MatchId") }); }));
     }
