@@ -91,8 +91,8 @@ public static class Host
     /// <summary>
     /// One action: "wait SECONDS", "call Component[:N].Method [argument]" (what a button's
     /// OnClick does, on the N-th active one) or "toggle Component.Field INDEX" (turns that toggle
-    /// of the list on and the others off). A call or toggle is followed by one frame, and one more
-    /// when it loaded a scene.
+    /// of the list on and the others off). A call or toggle is followed by one frame, and more
+    /// while it loads scenes, until the last one has started.
     /// </summary>
     public static void Run(string _Line)
     {
@@ -125,9 +125,10 @@ public static class Host
         else throw new ArgumentException("Unknown action " + Words[0]);
         string Scene = Engine.SceneName;
         Engine.Step();
-        if (Scene != Engine.SceneName)
+        while (Scene != Engine.SceneName && !Engine.QuitRequested)
         {
-            // A new scene is shown once its scripts have started.
+            // A new scene is shown once its scripts have started (a loading scene may load on).
+            Scene = Engine.SceneName;
             Engine.Step();
         }
     }
