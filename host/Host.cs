@@ -63,7 +63,7 @@ public static class Host
     /// <summary>The active components of a type in the scene, in scene order.</summary>
     public static List<T> FindAll<T>() where T : Component
     {
-        return All(true).SelectMany(x => x.GetComponents<T>()).ToList();
+        return All().SelectMany(x => x.GetComponents<T>()).ToList();
     }
 
     public static T Find<T>() where T : Component
@@ -71,13 +71,13 @@ public static class Host
         return FindAll<T>().FirstOrDefault();
     }
 
-    static IEnumerable<GameObject> All(bool _ActiveOnly)
+    static IEnumerable<GameObject> All()
     {
         Stack<Transform> Pending = new Stack<Transform>(Engine.Roots.Select(x => x.transform).Reverse());
         while (Pending.Count > 0)
         {
             Transform Item = Pending.Pop();
-            if (_ActiveOnly && !Item.gameObject.activeInHierarchy) continue;
+            if (!Item.gameObject.activeInHierarchy) continue;
             yield return Item.gameObject;
             for (int Index = Item.childCount - 1; Index >= 0; Index--) Pending.Push(Item.GetChild(Index));
         }
@@ -137,7 +137,7 @@ public static class Host
     {
         StringBuilder Result = new StringBuilder();
         Result.AppendLine("== " + Engine.SceneName + "  (t=" + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + "s)");
-        foreach (GameObject Item in All(true))
+        foreach (GameObject Item in All())
         {
             foreach (Component Part in Item.GetComponents<Component>())
             {

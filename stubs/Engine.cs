@@ -474,10 +474,9 @@ namespace UnityEngine
 
   public class Sprite : Object
   {
-    public Texture2D texture { get; private set; }
     public static Sprite Create(Texture2D _Texture, Rect _Rect, Vector2 _Pivot)
     {
-      return new Sprite { texture = _Texture, name = _Texture.name };
+      return new Sprite { name = _Texture.name };
     }
   }
 
@@ -529,14 +528,12 @@ namespace UnityEngine
       return new Vector2(_A.x + (_B.x - _A.x) * _T, _A.y + (_B.y - _A.y) * _T);
     }
     public static float SqrMagnitude(Vector2 _V) { return _V.x * _V.x + _V.y * _V.y; }
-    public override string ToString() { return "(" + x.ToString("0.##") + ", " + y.ToString("0.##") + ")"; }
   }
 
   public struct Vector3
   {
     public float x, y, z;
     public Vector3(float _X, float _Y, float _Z) { x = _X; y = _Y; z = _Z; }
-    public override string ToString() { return "(" + x.ToString("0.###") + ", " + y.ToString("0.###") + ", " + z.ToString("0.###") + ")"; }
   }
 
   public static class Mathf
