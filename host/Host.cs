@@ -92,7 +92,7 @@ public static class Host
     /// One action: "wait SECONDS", "call Component[:N].Method [argument]" (what a button's
     /// OnClick does, on the N-th active one) or "toggle Component.Field INDEX" (turns that toggle
     /// of the list on and the others off). A call or toggle is followed by one frame, and more
-    /// while it loads scenes, until the last one has started.
+    /// while it loads scenes, until the last one has started and had its first answers.
     /// </summary>
     public static void Run(string _Line)
     {
@@ -123,12 +123,18 @@ public static class Host
             Clicked.isOn = true;
         }
         else throw new ArgumentException("Unknown action " + Words[0]);
-        string Scene = Engine.SceneName;
+        int Before = Engine.SceneLoads, Loads = Before;
         Engine.Step();
-        while (Scene != Engine.SceneName && !Engine.QuitRequested)
+        while (Loads != Engine.SceneLoads && !Engine.QuitRequested)
         {
-            // A new scene is shown once its scripts have started (a loading scene may load on).
-            Scene = Engine.SceneName;
+            // A loaded scene, new or reloaded, is shown once its scripts have started (a loading
+            // scene may load on).
+            Loads = Engine.SceneLoads;
+            Engine.Step();
+        }
+        if (Loads != Before && !Engine.QuitRequested)
+        {
+            // And once the answers to what it asked on start have arrived.
             Engine.Step();
         }
     }

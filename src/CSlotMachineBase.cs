@@ -2,7 +2,8 @@
  * The slot scene's machine. Start sets up the info menu and, when "IsTournamentActive" is set,
  * the tournament game for the current tournament. The reels are not in these files: a spin's win
  * is drawn with UnityEngine.Random as a stand-in for them. In normal play a spin is paid from the
- * credits; in a tournament it is paid by the match's spins and its win adds to the score.
+ * credits at the slot's Bet; in a tournament it is paid by the match's spins, is played at the
+ * entry's bet, and its win adds to the score.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -27,6 +28,7 @@ public class CSlotMachineBase : MonoBehaviour
     private bool m_IsBonusGameActive;
     private int m_BonusIconType = -1;
     private int m_BonusSpinCount;
+    private int m_TournamentBet;
 
     void Start()
     {
@@ -44,6 +46,7 @@ public class CSlotMachineBase : MonoBehaviour
             return;
         }
         TournamentGame.Init(this);
+        m_TournamentBet = Data.m_Bet;
         if (string.IsNullOrEmpty(Data.m_ID))
         {
             TournamentGame.LoadPlayerStates(null, 0, UserManager.Instance.GetTournamentSpunCount(), UserManager.Instance.GetTournamentTime());
@@ -69,7 +72,7 @@ public class CSlotMachineBase : MonoBehaviour
             }
             m_Audio.PlayOneShot(SpinSound);
             TournamentGame.Spin();
-            int TournamentWin = DrawWin();
+            int TournamentWin = DrawWin(m_TournamentBet);
             m_WinSum += TournamentWin;
             TournamentGame.SetWin(TournamentWin);
             TournamentGame.AddScore(TournamentWin);
@@ -89,7 +92,7 @@ public class CSlotMachineBase : MonoBehaviour
             return;
         }
         m_Audio.PlayOneShot(SpinSound);
-        m_Credits += DrawWin() - Bet;
+        m_Credits += DrawWin(Bet) - Bet;
         CreditsText.text = UserManager.Instance.FormatCredits(m_Credits);
         UserManager.Instance.SaveUserStates(m_Credits);
     }
@@ -97,9 +100,9 @@ public class CSlotMachineBase : MonoBehaviour
     /// <summary>
     /// Stand-in for the reels: one spin in three wins one to five bets.
     /// </summary>
-    private int DrawWin()
+    private int DrawWin(int _Bet)
     {
-        return Random.Range(0, 3) == 0 ? Bet * Random.Range(1, 6) : 0;
+        return Random.Range(0, 3) == 0 ? _Bet * Random.Range(1, 6) : 0;
     }
 
     public void InfoButtonPressed()

@@ -19,6 +19,7 @@ namespace UnityEngine
     public static string SceneName = "";
     public static bool QuitRequested;
     public static int Frame;
+    public static int SceneLoads;
     internal static string m_PendingScene;
     internal static AsyncOperation m_PendingOperation;
     internal static readonly List<Object> m_DestroyQueue = new List<Object>();
@@ -65,6 +66,7 @@ namespace UnityEngine
       m_PendingScene = null;
       foreach (GameObject Root in Roots.ToList()) if (!Root.m_Kept) Root.MarkDestroyed();
       SceneName = Name;
+      SceneLoads++;
       Debug.Log("Scene loaded: " + Name);
       SceneBuilder(Name);
       if (m_PendingOperation != null) { m_PendingOperation.isDone = true; m_PendingOperation = null; }

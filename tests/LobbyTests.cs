@@ -208,7 +208,7 @@ public class LobbyToolsTests
     public void DebugScreenPresetSetsAngleAndCameraAfterTheLobbyReloads(int _Index, int _Angle, float _Z)
     {
         Play.ToLobby();
-        Play.Do("call DebugControllerScript.ScreenButtonPressed " + _Index, "wait 0.2");
+        Play.Do("call DebugControllerScript.ScreenButtonPressed " + _Index);
 
         Assert.Equal(_Index, UserManager.Instance.UISettingsIndex);
         DebugControllerScript Debug = Host.Find<DebugControllerScript>();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -82,13 +83,17 @@ public class SlotTests
         Assert.Equal(new[] { "2400", "12", "02:29" }, new[] { Game.ScoreText.text, Game.SpinLeftText.text, Game.TimeLeftText.text });
         Assert.False(Play.Logged("USER_MATCH_ADD"));
 
-        for (int Spin = 0; Spin < 3; Spin++)
+        List<int> Wins = new List<int>();
+        for (int Spin = 0; Spin < 5; Spin++)
         {
             int Score = Game.GetScore();
             Play.Do("call CSlotMachineBase.SpinButtonPressed");
-            Assert.Equal(Score + int.Parse(Game.WinText.text), Game.GetScore());
+            Wins.Add(int.Parse(Game.WinText.text));
+            Assert.Equal(Score + Wins[Spin], Game.GetScore());
         }
-        Assert.Equal("9", Game.SpinLeftText.text);
+        // M9's entry (500) plays at its bet, 50, not at the slot's own 100.
+        Assert.Contains(Wins, x => x % 100 == 50);
+        Assert.Equal("7", Game.SpinLeftText.text);
         Assert.Equal(Game.GetScore().ToString(), Game.ScoreText.text);
         Assert.True(Play.Logged("MatchID=M9 MatchType=TM_FAST"));
         // Seven players, the player sixth: the rows below the first two show one above and one below.
