@@ -53,6 +53,13 @@ public static class Scenes
             Update.MessageRawImage.transform.SetParent(Update.ContentParent.transform);
             Update.ContentParent.SetActive(false);
         }
+        if (_Roots.ContainsKey(typeof(CTournamentInfo)))
+        {
+            // A dialog that starts hidden; its button, which closes it, shows it in the output.
+            GameObject Panel = ((CTournamentInfo)_Roots[typeof(CTournamentInfo)]).NotEnoughCreditPanel;
+            Panel.AddComponent<UnityEngine.UI.Button>();
+            Panel.SetActive(false);
+        }
         if (_Roots.ContainsKey(typeof(CMenuInfo)))
         {
             CMenuInfo Menu = (CMenuInfo)_Roots[typeof(CMenuInfo)];

@@ -50,7 +50,7 @@ public class CLoading: MonoBehaviour
         RunTimeoutDelayGameSpark = false;
         QualitySettings.vSyncCount = 0;
         // The frame-rate target only takes effect with vSync off, which the line above ensures.
-        Application.targetFrameRate = 10;
+        Application.targetFrameRate = 60;
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
         // Set before the first ObscuredPrefs read or write below, since stored values are encoded
         // with this key.

@@ -85,12 +85,16 @@ public class CTournamentGame : MonoBehaviour
         {
             SetUIVisible(true, false);
         }
-        if (m_MatchID != null && m_MatchID != string.Empty)
+        // A resumed match that is still single keeps looking for opponents.
+        if (m_MatchID != null && m_MatchID != string.Empty && !m_MatchID.Contains(SingleMatchKey))
         {
             return;
         }
-        m_MatchID = SingleMatchKey + Time.time;
-        SendAddMatchReguest(m_MatchID);
+        if (m_MatchID == null || m_MatchID == string.Empty)
+        {
+            m_MatchID = SingleMatchKey + Time.time;
+            SendAddMatchReguest(m_MatchID);
+        }
         MatchFoundMessage.Listener = (MatchFoundMessage message) =>
         {
             SendDeleteMatchReguest(m_MatchID);
@@ -100,6 +104,12 @@ public class CTournamentGame : MonoBehaviour
         };
 
         CreateMatch();
+    }
+
+    private void OnDestroy()
+    {
+        // The listener is static; it must not outlive this game.
+        MatchFoundMessage.Listener = null;
     }
 
     public void CreateMatch()

@@ -141,6 +141,11 @@ public class CTournamentHistory : MonoBehaviour
                 long SrvTime = scriptData.GetLong("SrvTime").Value;
                 List<GSData> Matches = scriptData.GetGSDataList("Matches");
                 m_NoTreatedMatchesRequestCount = Matches.Count;
+                if (Matches.Count == 0)
+                {
+                    // Nothing to wait for: the list is rebuilt empty at once.
+                    OnTreatedMatchesRequest();
+                }
                 for (int i = 0; i < Matches.Count; i++)
                 {
                     GSData matchData = Matches[i];
@@ -191,6 +196,8 @@ public class CTournamentHistory : MonoBehaviour
                            {
                                if (MatchResponse.HasErrors)
                                {
+                                   // The list is still built, without this match.
+                                   OnTreatedMatchesRequest();
                                    return;
                                }
 

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Shows the selected tournament's player count, duration, entry cost and prize table, and charges
-/// the entry cost when a play button is pressed.
+/// the entry cost when a play button is pressed and the credits cover it.
 /// </summary>
 public class CTournamentInfo : MonoBehaviour
 {
@@ -87,6 +87,10 @@ public class CTournamentInfo : MonoBehaviour
   public void OnPlayButtonClick()
   {
       m_Audio.PlayOneShot(ButtonClick);
+    if (!HasEnoughCredits())
+    {
+      return;
+    }
     // The balance is based on the credits read in Start. The flag is saved before the scene
     // changes so the loaded scene can read it.
     int NewCreditsCount = m_Credits - m_EntryCost;
@@ -101,6 +105,10 @@ public class CTournamentInfo : MonoBehaviour
   public void OnSlot1PlayButtonClick()
   {
     m_Audio.PlayOneShot(ButtonClick);
+    if (!HasEnoughCredits())
+    {
+      return;
+    }
     int NewCreditsCount = m_Credits - m_EntryCost;
     ObscuredPrefs.SetBool("IsTournamentActive", true);
     ObscuredPrefs.Save();
@@ -111,6 +119,10 @@ public class CTournamentInfo : MonoBehaviour
   public void OnSlot2PlayButtonClick()
   {
     m_Audio.PlayOneShot(ButtonClick);
+    if (!HasEnoughCredits())
+    {
+      return;
+    }
     int NewCreditsCount = m_Credits - m_EntryCost;
     ObscuredPrefs.SetBool("IsTournamentActive", true);
     ObscuredPrefs.Save();
@@ -128,6 +140,20 @@ public class CTournamentInfo : MonoBehaviour
     {
       SceneManager.LoadScene("TournamentsMenu");
     }));
+  }
+
+  /// <summary>
+  /// Shows the not-enough-credit panel instead of charging when the credits read in Start don't
+  /// cover the entry cost.
+  /// </summary>
+  private bool HasEnoughCredits()
+  {
+    if (m_Credits < m_EntryCost)
+    {
+      NotEnoughCreditPanel.SetActive(true);
+      return false;
+    }
+    return true;
   }
 
   /// <summary>

@@ -184,6 +184,9 @@ public class CTournamentsMenu : MonoBehaviour
         {
             if (LostTimeResponse.HasErrors)
                 return;
+            // Another group was chosen while this answer was on its way.
+            if (UserManager.Instance.GetTournamentGroupID() != _Index)
+                return;
 
             List<GSData> MatchesLostTime = LostTimeResponse.ScriptData.GetGSDataList("MatchesLostTime");
             // Destroy is deferred to the end of the frame, so removing children here does not

@@ -54,6 +54,9 @@ public class TournamentHistoryControllerScript : MonoBehaviour
 			List<GSData> Matches = ResponseData.GetGSDataList("Matches");
 
 			m_NoTreatedMatchesRequestCount = Matches.Count;
+			// Nothing to wait for: the list is rebuilt empty at once.
+			if (Matches.Count == 0)
+				OnTreatedMatchesRequest();
 
 			for (int i = 0; i < Matches.Count; ++i)
 			{
@@ -107,7 +110,11 @@ public class TournamentHistoryControllerScript : MonoBehaviour
 							new LogEventRequest().SetEventKey("GET_MATCH_DATA").SetEventAttribute("MatchID", ID).Send((LogEventResponse MatchResponse) =>
 							{
 								if (MatchResponse.HasErrors)
+								{
+									// The list is still built, without this match.
+									OnTreatedMatchesRequest();
 									return;
+								}
 
 								int PlayerPlace = 0;
 								int PlayerPrize = 0;

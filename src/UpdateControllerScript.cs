@@ -25,32 +25,35 @@ public class UpdateControllerScript : MonoBehaviour
         if (UserManager.Instance.UpdateMessageShowed)
             return;
 
-		float CurrentVesion = 0.0f;
-		float RecommendedMinVersion = 0.0f;
-		float RequiredMinVersion = 0.0f;
+		System.Version CurrentVesion = ParseVersion(Application.version);
+		System.Version RecommendedMinVersion = ParseVersion(UserManager.Instance.RecommendedMinVersion);
+		System.Version RequiredMinVersion = ParseVersion(UserManager.Instance.RequiredMinVersion);
 
-		if (!float.TryParse(Application.version, out CurrentVesion))
-			CurrentVesion = 0.0f;
-
-		if (!float.TryParse(UserManager.Instance.RecommendedMinVersion, out RecommendedMinVersion))
-			RecommendedMinVersion = 0.0f;
-
-		if (!float.TryParse(UserManager.Instance.RequiredMinVersion, out RequiredMinVersion))
-			RequiredMinVersion = 0.0f;
-
-        Debug.Log("CurrentVesion=" + CurrentVesion.ToString() + " RecommendedMinVersion=" + RecommendedMinVersion.ToString() + " RequiredMinVersion=" + RequiredMinVersion.ToString());
+        Debug.Log("CurrentVesion=" + CurrentVesion + " RecommendedMinVersion=" + RecommendedMinVersion + " RequiredMinVersion=" + RequiredMinVersion);
 
 		ContentParent.gameObject.SetActive(false);
 		MessageRawImage.gameObject.SetActive(false);
 
-        if (CurrentVesion != 0.0f && RequiredMinVersion != 0.0f && CurrentVesion < RequiredMinVersion)
+        if (CurrentVesion != null && RequiredMinVersion != null && CurrentVesion < RequiredMinVersion)
 		{
 			StartCoroutine(ShowRequiredUpdateDialog());
 		}
-        else if (CurrentVesion != 0.0f && RecommendedMinVersion != 0.0f && CurrentVesion < RecommendedMinVersion)
+        else if (CurrentVesion != null && RecommendedMinVersion != null && CurrentVesion < RecommendedMinVersion)
 		{
 			StartCoroutine(ShowRecommendedUpdateDialog());
 		}
+	}
+
+	/// <summary>
+	/// Reads a version part by part, so 1.10 is newer than 1.9 and 1.9 equals 1.9.0. A string that
+	/// is no version gives null, which skips the check.
+	/// </summary>
+	static System.Version ParseVersion(string _Version)
+	{
+		System.Version Result;
+		if (_Version == null || !System.Version.TryParse(_Version.Contains(".") ? _Version : _Version + ".0", out Result))
+			return null;
+		return new System.Version(Result.Major, Result.Minor, System.Math.Max(Result.Build, 0), System.Math.Max(Result.Revision, 0));
 	}
 
 	IEnumerator ShowRequiredUpdateDialog()

@@ -272,7 +272,11 @@ namespace UnityEngine
     internal override void MarkDestroyed()
     {
       base.MarkDestroyed();
-      foreach (Component Item in m_Components) Item.m_Destroyed = true;
+      foreach (Component Item in m_Components)
+      {
+        if (Item is MonoBehaviour Behaviour && Behaviour.m_Awoken) Behaviour.Call("OnDestroy");
+        Item.m_Destroyed = true;
+      }
       foreach (Transform Child in transform.m_Children.ToList()) Child.gameObject.MarkDestroyed();
       if (transform.m_Parent != null) transform.m_Parent.m_Children.Remove(transform);
       Engine.Roots.Remove(this);

@@ -156,12 +156,16 @@ namespace GameSparks.Api.Requests
     public LogEventRequest SetEventAttribute(string _Name, string _Value) { m_Attributes.Add(_Name + "=" + _Value); return this; }
     public LogEventRequest SetEventAttribute(string _Name, long _Value) { m_Attributes.Add(_Name + "=" + _Value); return this; }
 
-    /// <summary>An event key the data file lacks answers without errors and empty script data.</summary>
+    /// <summary>
+    /// An event key the data file lacks answers without errors and empty script data; script data
+    /// with an "error" answers with that error.
+    /// </summary>
     public void Send(Action<LogEventResponse> _Callback)
     {
       GSData Data = GSServer.Data;
       GSData Events = Data.GetGSData("events") ?? new GSData();
       LogEventResponse Response = new LogEventResponse { ScriptData = Events.GetGSData(m_EventKey) ?? new GSData() };
+      if (Response.ScriptData.ContainsKey("error")) Response.Errors = GSServer.Error(Response.ScriptData.GetString("error"));
       GSServer.Answer("LogEvent " + m_EventKey + " " + string.Join(" ", m_Attributes), Response, _Callback);
       GSData Found = Data.GetGSData("matchFound");
       if (m_EventKey == "CREATE_MATCH" && Found != null)

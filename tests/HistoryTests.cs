@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -6,9 +7,9 @@ using Xunit;
 
 public class HistoryTests
 {
-    static CTournamentHistoryPanel[] LobbyHistory(JsonNode _Players = null)
+    static CTournamentHistoryPanel[] LobbyHistory(Action<JsonNode> _Edit = null)
     {
-        Play.ToLobby(x => { if (_Players != null) x["events"]["GET_MATCH_DATA"]["Players"] = _Players; });
+        Play.ToLobby(_Edit);
         Play.Do("call MenuControllerScript.ShowPanel 2", "wait 0.3", "call MenuControllerScript.ShowPanel 3", "wait 0.3");
         return Host.Find<TournamentHistoryControllerScript>().HistoryPage.content.Rows<CTournamentHistoryPanel>();
     }
@@ -39,6 +40,14 @@ public class HistoryTests
         Assert.Equal(Requests + 2, Play.Count("USER_MATCH_GET_DATA"));
     }
 
+    [Fact]
+    public void AFailedMatchRequestLeavesOnlyThatMatchOutOfBothLists()
+    {
+        Assert.Equal(new[] { "Pending", "2" }, LobbyHistory(x => x["events"]["GET_MATCH_DATA"] = JsonNode.Parse("{\"error\":\"timeout\"}")).Select(x => x.PlaceText.text));
+        Play.Do("call MenuControllerScript.SceneButtonPressed TournamentsMenu", "wait 0.3", "call CTournamentsMenu.OnHistoryButtonClick", "wait 0.3");
+        Assert.Equal(2, Host.Find<CTournamentHistory>().HistoryPage.content.Rows<CTournamentHistoryPanel>().Length);
+    }
+
     [Theory]
     [InlineData("[]", "1 [Take]", 500)]
     [InlineData("[{\"PlayerName\":\"Guest 7\",\"PlayerFBID\":\"\",\"PlayerScore\":9},{\"PlayerName\":\"Ann\",\"PlayerFBID\":\"fb2\",\"PlayerScore\":1}]", "1 [Take]", 625)]
@@ -46,7 +55,7 @@ public class HistoryTests
     [InlineData("[{\"PlayerName\":\"A\",\"PlayerFBID\":\"a\",\"PlayerScore\":9},{\"PlayerName\":\"B\",\"PlayerFBID\":\"b\",\"PlayerScore\":8},{\"PlayerName\":\"C\",\"PlayerFBID\":\"c\",\"PlayerScore\":7},{\"PlayerName\":\"Guest 7\",\"PlayerFBID\":\"\",\"PlayerScore\":1}]", "4 0", 0)]
     public void PlaceAndPrizeFollowThePlayersAndThePool(string _Players, string _Shown, int _Prize)
     {
-        CTournamentHistoryPanel Row = LobbyHistory(JsonNode.Parse(_Players))[1];
+        CTournamentHistoryPanel Row = LobbyHistory(x => x["events"]["GET_MATCH_DATA"]["Players"] = JsonNode.Parse(_Players))[1];
 
         Assert.EndsWith(_Shown, HistoryTests.Row(Row));
         // A zero prize is taken at once.

@@ -66,12 +66,13 @@ public class LobbyTests
         Assert.True(Engine.QuitRequested);
     }
 
-    static MenuControllerScript VersionLobby(string _Version)
+    static MenuControllerScript VersionLobby(string _Version, string _Recommended = "1.0")
     {
         string Image = Path.Combine(Play.Folder(), "required.png");
         Play.Png(Image, 40, 30);
         Play.ToLobby(x =>
         {
+            x["properties"]["pack_slots"]["RecommendedMinVersion"] = _Recommended;
             x["properties"]["pack_slots"]["image_update_required_url"] = new Uri(Image).AbsoluteUri;
             x["properties"]["pack_slots"]["image_update_recommended_url"] = new Uri(Image + ".missing").AbsoluteUri;
         }, x => x.Version = _Version);
@@ -82,7 +83,7 @@ public class LobbyTests
     [Fact]
     public void BelowTheRequiredVersionTheUpdateDialogHidesTheMenuAndHasNoPlay()
     {
-        MenuControllerScript Menu = VersionLobby("0.8");
+        MenuControllerScript Menu = VersionLobby("0.8.5");
         UpdateControllerScript Update = Host.Find<UpdateControllerScript>();
 
         Assert.False(Menu.SlotsButton.gameObject.activeSelf || Menu.LeaderboardButton.gameObject.activeSelf || Menu.TournamentsHistoryButton.gameObject.activeSelf);
@@ -122,6 +123,9 @@ public class LobbyTests
         MenuControllerScript Menu = VersionLobby("1.0");
         Assert.False(Host.Find<UpdateControllerScript>().ContentParent.activeSelf);
         Assert.True(Menu.SlotsButton.gameObject.activeSelf);
+        // Parts compare as numbers: 1.10 is above 1.9.
+        VersionLobby("1.10", "1.9");
+        Assert.False(Host.Find<UpdateControllerScript>().ContentParent.activeSelf);
     }
 
     [Fact]

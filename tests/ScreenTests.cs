@@ -136,4 +136,16 @@ public class ScreenTests
         Assert.True(Play.Logged("LoadScene: LoadingAssetBundleScene"));
         Assert.Equal(900, ObscuredPrefs.GetInt("Credits"));
     }
+
+    [Fact]
+    public void TournamentInfoPlayWithTooFewCreditsShowsThePanelAndChargesNothing()
+    {
+        Play.ToLobby();
+        ObscuredPrefs.SetInt("Credits", 50);
+        Play.Do("call MenuControllerScript.SceneButtonPressed TournamentsMenu", "wait 0.3", "call CTournamentButton:2.OnPlayButtonClick",
+            "call CTournamentInfo.OnPlayButtonClick", "call CTournamentInfo.OnSlot1PlayButtonClick", "call CTournamentInfo.OnSlot2PlayButtonClick");
+        Assert.Equal(50, ObscuredPrefs.GetInt("Credits"));
+        Assert.Equal("TournamentInfo", Engine.SceneName);
+        Assert.True(Host.Find<CTournamentInfo>().NotEnoughCreditPanel.activeSelf);
+    }
 }
