@@ -85,12 +85,15 @@ public class CTournamentGame : MonoBehaviour
         {
             SetUIVisible(true, false);
         }
-        // A resumed match that is still single keeps looking for opponents.
-        if (m_MatchID != null && m_MatchID != string.Empty && !m_MatchID.Contains(SingleMatchKey))
+        if (m_MatchID != null && m_MatchID != string.Empty)
         {
-            return;
+            // A resumed match that is still single keeps looking for opponents.
+            if (!m_MatchID.Contains(SingleMatchKey))
+            {
+                return;
+            }
         }
-        if (m_MatchID == null || m_MatchID == string.Empty)
+        else
         {
             m_MatchID = SingleMatchKey + Time.time;
             SendAddMatchReguest(m_MatchID);
