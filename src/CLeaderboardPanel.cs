@@ -24,7 +24,7 @@ public class CLeaderboardPanel : MonoBehaviour
     [HideInInspector]
     public string FacebookId;
 
-    public void Init(int _Place, string _Id, string _Name, string _Country, int _Score, int _PositnionOffsetY, RectTransform _ParentPage)
+    public void Init(int _Place, string _Id, string _Name, string _Country, int _Score, int _PositionOffsetY, RectTransform _ParentPage)
     {
         FacebookId = _Id;
         PlaceText.text = _Place.ToString();
@@ -36,7 +36,7 @@ public class CLeaderboardPanel : MonoBehaviour
         gameObject.GetComponent<Transform>().SetParent(_ParentPage);
         transform.localScale = new Vector3(1f, 1f, 1f);
         // The offset is negated so that rows go downward from the top of the content.
-        transform.localPosition = new Vector3(0f, -_PositnionOffsetY, 0f);
+        transform.localPosition = new Vector3(0f, -_PositionOffsetY, 0f);
     }
 
     public IEnumerator LoadPhotoImage()

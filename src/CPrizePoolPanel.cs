@@ -9,12 +9,12 @@ public class CPrizePoolPanel : MonoBehaviour
     public Text PlaceText;
     public Text PrizeText;
 
-    public void Init(int _Place, int _Prize, int _PositnionOffsetY, RectTransform _ParentPage)
+    public void Init(int _Place, int _Prize, int _PositionOffsetY, RectTransform _ParentPage)
     {
         PlaceText.text = _Place.ToString();
         PrizeText.text = UserManager.Instance.FormatCredits(_Prize);
         gameObject.GetComponent<Transform>().SetParent(_ParentPage);
         transform.localScale = new Vector3(1f, 1f, 1f);
-        transform.localPosition = new Vector3(0f, -_PositnionOffsetY, 0f);
+        transform.localPosition = new Vector3(0f, -_PositionOffsetY, 0f);
     }
 }

@@ -37,7 +37,7 @@ public class CTournamentButton : MonoBehaviour
         string _Name,
         string _Description,
         int _PrizePool,
-        int _PositnionOffsetY,
+        int _PositionOffsetY,
         RectTransform _ParentPage)
     {
         m_Controller = _Controller;
@@ -52,7 +52,7 @@ public class CTournamentButton : MonoBehaviour
 
         gameObject.GetComponent<Transform>().SetParent(_ParentPage);
         transform.localScale = new Vector3(1f, 1f, 1f);
-        transform.localPosition = new Vector3(0f, -_PositnionOffsetY, 0f);
+        transform.localPosition = new Vector3(0f, -_PositionOffsetY, 0f);
     }
 
     public void OnPlayButtonClick()

@@ -25,12 +25,12 @@ public class CTournamentHistoryPanel : MonoBehaviour
     private int m_Place;
 
     public void Init(
-        string _Nme,
+        string _Name,
         int _PendingTime,
         string _Date,
         int _Place,
         int _Prize,
-        int _PositnionOffsetY,
+        int _PositionOffsetY,
         bool _ShowTakeButton,
         string _ID,
         RectTransform _ParentPage,
@@ -44,7 +44,7 @@ public class CTournamentHistoryPanel : MonoBehaviour
         m_ID = _ID;
         m_Prize = _Prize;
         m_Place = _Place;
-        NmeText.text = _Nme;
+        NmeText.text = _Name;
         DateText.text = _Date;
 
         PlaceText.text = _Place != -1 ? _Place.ToString() : "Pending";
@@ -52,7 +52,7 @@ public class CTournamentHistoryPanel : MonoBehaviour
 
         gameObject.GetComponent<Transform>().SetParent(_ParentPage);
         transform.localScale = new Vector3(1, 1, 1);
-        transform.localPosition = new Vector3(0, -_PositnionOffsetY - 70, 0);
+        transform.localPosition = new Vector3(0, -_PositionOffsetY - 70, 0);
 
         TakeButton.gameObject.SetActive(_ShowTakeButton);
         PrizeText.gameObject.SetActive(!_ShowTakeButton);
