@@ -43,7 +43,7 @@ public class CLeaderboardPanel : MonoBehaviour
     {
         // Waits for the avatar coroutine to finish; the sprite is only replaced when an avatar
         // comes back.
-        yield return StartCoroutine(UserManager.Instance.GetFBAvatarCorotiune(FacebookId, (Avatar) =>
+        yield return StartCoroutine(UserManager.Instance.GetFBAvatarCoroutine(FacebookId, (Avatar) =>
         {
             if (Avatar)
             {

@@ -49,7 +49,7 @@ public class CSlotMachineBase : MonoBehaviour
         m_TournamentBet = Data.m_Bet;
         if (string.IsNullOrEmpty(Data.m_ID))
         {
-            TournamentGame.LoadPlayerStates(null, 0, UserManager.Instance.GetTournamentSpunCount(), UserManager.Instance.GetTournamentTime());
+            TournamentGame.LoadPlayerStates(null, 0, UserManager.Instance.GetTournamentSpinCount(), UserManager.Instance.GetTournamentTime());
         }
         else
         {
@@ -82,7 +82,7 @@ public class CSlotMachineBase : MonoBehaviour
             }
             if (!TournamentGame.CanContinueGame())
             {
-                OnTournamentTimeFinushed();
+                OnTournamentTimeFinished();
             }
             return;
         }
@@ -115,7 +115,7 @@ public class CSlotMachineBase : MonoBehaviour
         return m_IsBonusGameActive;
     }
 
-    public void OnTournamentTimeFinushed()
+    public void OnTournamentTimeFinished()
     {
         TournamentGame.GameOver();
         m_IsTournamentActive = false;

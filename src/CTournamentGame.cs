@@ -209,7 +209,7 @@ public class CTournamentGame : MonoBehaviour
         }
         if (m_TimeLeft <= 0)
         {
-            m_SlotMachine.OnTournamentTimeFinushed();
+            m_SlotMachine.OnTournamentTimeFinished();
         }
         
         m_UpdateDataTime += Time.deltaTime;
@@ -222,8 +222,8 @@ public class CTournamentGame : MonoBehaviour
     private void UpdateParticipantsData()
     {
         m_ParticipantsData = m_ParticipantsData.OrderByDescending(x => x.m_Score).ToList();
-        int ParticipantsCout = ParticipantsUI.Count;
-        for (int i = 0; i < ParticipantsCout; i++)
+        int ParticipantsCount = ParticipantsUI.Count;
+        for (int i = 0; i < ParticipantsCount; i++)
         {
             if (i >= m_ParticipantsData.Count)
             {
@@ -236,19 +236,19 @@ public class CTournamentGame : MonoBehaviour
             ParticipantsUI[i].SetData(i + 1, m_ParticipantsData[i].m_Name, m_ParticipantsData[i].m_FBId, m_ParticipantsData[i].m_Score);
         }
 
-        int MinParticipantCount = ParticipantsCout / 2;
+        int MinParticipantCount = ParticipantsCount / 2;
         int MainUserIndex = m_ParticipantsData.FindIndex(x => x.m_FBId == UserManager.Instance.GetFBId());
-        if (m_ParticipantsData.Count > ParticipantsCout && MainUserIndex > ParticipantsCout - 2)
+        if (m_ParticipantsData.Count > ParticipantsCount && MainUserIndex > ParticipantsCount - 2)
         {
-            int ShiftIndext = 1;
+            int ShiftIndex = 1;
             if (MainUserIndex == m_ParticipantsData.Count - 1)
             {
-                ShiftIndext = 2;
+                ShiftIndex = 2;
             }
 
-            for (int i = 0; i < ParticipantsCout - MinParticipantCount; i++)
+            for (int i = 0; i < ParticipantsCount - MinParticipantCount; i++)
             {
-                int Index = MainUserIndex + i - ShiftIndext;
+                int Index = MainUserIndex + i - ShiftIndex;
                 ParticipantsUI[i + MinParticipantCount].gameObject.SetActive(true);
                 ParticipantsUI[i + MinParticipantCount].SetData(
                     Index + 1,

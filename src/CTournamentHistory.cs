@@ -27,7 +27,7 @@ public class CHistoryData
     public int m_EntryCost;
     public int m_Place;
     public int m_Prize;
-    public bool m_IsConmlete;
+    public bool m_IsComplete;
     public bool m_IsPrizeGot;
     public int m_PendingTime;
     public bool m_ShowTakeButton;
@@ -232,27 +232,27 @@ public class CTournamentHistory : MonoBehaviour
                                    PlayerPlace = MainUserIndex + 1;
                                    CTournamentData TournamentData = UserManager.Instance.GetTournamentData(Type);
                                    List<float> PrizePool = TournamentData.m_PrizePool;
-                                   int TotalPrizeCoks = PrizePool.Count;
-                                   int TotalParticipantsCosk = ParticipantsData.Count;
-                                   if (PlayerPlace > TotalPrizeCoks)
+                                   int TotalPrizeCount = PrizePool.Count;
+                                   int TotalParticipantsCount = ParticipantsData.Count;
+                                   if (PlayerPlace > TotalPrizeCount)
                                    {
                                        PlayerPrize = 0;
                                    } else
                                    {
-                                       int TotalRate = TotalParticipantsCosk * EntryCost;
+                                       int TotalRate = TotalParticipantsCount * EntryCost;
                                        float PlayerRate = PrizePool[MainUserIndex];
-                                       if (TotalParticipantsCosk >= TotalPrizeCoks)
+                                       if (TotalParticipantsCount >= TotalPrizeCount)
                                        {
                                            PlayerPrize = Mathf.CeilToInt(PlayerRate * TotalRate);
                                        }
                                        else
                                        {
                                            float ExceedanceRate = 0f;
-                                           for (int prizeIt = TotalParticipantsCosk; prizeIt < TotalPrizeCoks; prizeIt++)
+                                           for (int prizeIt = TotalParticipantsCount; prizeIt < TotalPrizeCount; prizeIt++)
                                            {
                                                ExceedanceRate += PrizePool[prizeIt];
                                            }
-                                           ExceedanceRate /= TotalParticipantsCosk;
+                                           ExceedanceRate /= TotalParticipantsCount;
                                            PlayerPrize = Mathf.CeilToInt((PlayerRate + ExceedanceRate) * TotalRate);
                                        }
                                    }

@@ -13,7 +13,7 @@ public class CTournamentParticipantUI : MonoBehaviour
 
   #region Private variables
 
-  private static Dictionary<string, Sprite> CashFBAvatar;
+  private static Dictionary<string, Sprite> CacheFBAvatar;
   private string m_FBId;
   #endregion
 

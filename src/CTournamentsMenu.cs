@@ -101,7 +101,7 @@ public class CTournamentsMenu : MonoBehaviour
         GSData TournamentsData = PropertyResponse.Property;
         // Each key must be present, since casting a missing (null) value throws inside the
         // callback.
-        UserManager.Instance.SetTournamentSpunCount((int)TournamentsData.GetInt("TM_SpinCount"));
+        UserManager.Instance.SetTournamentSpinCount((int)TournamentsData.GetInt("TM_SpinCount"));
         UserManager.Instance.SetTournamentTime((int)TournamentsData.GetInt("TM_Time"));
         UserManager.Instance.SetTournamentConnectTime((int)TournamentsData.GetInt("TM_ConnectTime"));
         m_EntryCosts = TournamentsData.GetGSDataList("TM_EntryCosts");
@@ -207,7 +207,7 @@ public class CTournamentsMenu : MonoBehaviour
                 int Bet = (int)EntryCost.GetInt("Bet");
                 bool IsVisible = (bool)EntryCost.GetBoolean("Active");
                 // These defaults are used for an entry cost that has no reported match.
-                int LocalSpunCount = UserManager.Instance.GetTournamentSpunCount();
+                int LocalSpinCount = UserManager.Instance.GetTournamentSpinCount();
                 float TimeLeft = 0f;
                 int Score = 0;
                 int WinSum = 0;
@@ -221,7 +221,7 @@ public class CTournamentsMenu : MonoBehaviour
                     if ((int)Match.GetInt("EntryCost") == Cost)
                     {
                         ID = Match.GetString("ID");
-                        LocalSpunCount = (int)Match.GetInt("SpinCount");
+                        LocalSpinCount = (int)Match.GetInt("SpinCount");
                         // TimeLeft arrives as an integer and is stored as a float.
                         TimeLeft = (int)Match.GetInt("TimeLeft");
                         Score = (int)Match.GetInt("Score");
@@ -242,7 +242,7 @@ public class CTournamentsMenu : MonoBehaviour
                     Type, 
                     Bet,
                     IsVisible,
-                    LocalSpunCount, 
+                    LocalSpinCount, 
                     TimeLeft, 
                     Score, 
                     WinSum, 

@@ -100,7 +100,7 @@ public class TournamentControllerScript : MonoBehaviour
 
 			GSData Shop = PropertyResponse.Property;
 
-			UserManager.Instance.SetTournamentSpunCount(Shop.GetInt("TM_SpinCount").Value);
+			UserManager.Instance.SetTournamentSpinCount(Shop.GetInt("TM_SpinCount").Value);
 			UserManager.Instance.SetTournamentTime(Shop.GetInt("TM_Time").Value);
             UserManager.Instance.SetTournamentConnectTime(Shop.GetInt("TM_ConnectTime").Value);
 
@@ -173,7 +173,7 @@ public class TournamentControllerScript : MonoBehaviour
 				int Bet = CurrentEntrySumGroup.GetInt("Bet").Value;
 				bool m_Active = CurrentEntrySumGroup.GetBoolean("Active").Value;
                 
-				int SpinCount = UserManager.Instance.GetTournamentSpunCount();
+				int SpinCount = UserManager.Instance.GetTournamentSpinCount();
 				float TimeLeft = 0.0f;
 
 				int Score = 0;
@@ -232,7 +232,7 @@ public class TournamentControllerScript : MonoBehaviour
 				);
 
 				if (i == 0)
-					HoghButton = NewEntry;
+					HighButton = NewEntry;
 
 				if (i == m_EntryCosts.Count - 1)
 					LowButton = NewEntry;
@@ -307,7 +307,7 @@ public class TournamentControllerScript : MonoBehaviour
 	public void ShowHighTournamentPanel(bool PlaySound = true)
 	{
 		LowButton.gameObject.SetActive(false);
-		HoghButton.gameObject.SetActive(true);
+		HighButton.gameObject.SetActive(true);
 
 		ButtonTournamentHighOn.SetActive(true);
 		ButtonTournamentHighOff.SetActive(false);
@@ -320,12 +320,12 @@ public class TournamentControllerScript : MonoBehaviour
 	}
 
 	CTournamentButton LowButton;
-	CTournamentButton HoghButton;
+	CTournamentButton HighButton;
 
 	public void ShowLowTournamentPanel(bool PlaySound = true)
 	{
 		LowButton.gameObject.SetActive(true);
-		HoghButton.gameObject.SetActive(false);
+		HighButton.gameObject.SetActive(false);
 
 		ButtonTournamentHighOn.SetActive(false);
 		ButtonTournamentHighOff.SetActive(true);

@@ -25,20 +25,20 @@ public class UpdateControllerScript : MonoBehaviour
         if (UserManager.Instance.UpdateMessageShowed)
             return;
 
-		System.Version CurrentVesion = ParseVersion(Application.version);
+		System.Version CurrentVersion = ParseVersion(Application.version);
 		System.Version RecommendedMinVersion = ParseVersion(UserManager.Instance.RecommendedMinVersion);
 		System.Version RequiredMinVersion = ParseVersion(UserManager.Instance.RequiredMinVersion);
 
-        Debug.Log("CurrentVesion=" + CurrentVesion + " RecommendedMinVersion=" + RecommendedMinVersion + " RequiredMinVersion=" + RequiredMinVersion);
+        Debug.Log("CurrentVersion=" + CurrentVersion + " RecommendedMinVersion=" + RecommendedMinVersion + " RequiredMinVersion=" + RequiredMinVersion);
 
 		ContentParent.gameObject.SetActive(false);
 		MessageRawImage.gameObject.SetActive(false);
 
-        if (CurrentVesion != null && RequiredMinVersion != null && CurrentVesion < RequiredMinVersion)
+        if (CurrentVersion != null && RequiredMinVersion != null && CurrentVersion < RequiredMinVersion)
 		{
 			StartCoroutine(ShowRequiredUpdateDialog());
 		}
-        else if (CurrentVesion != null && RecommendedMinVersion != null && CurrentVesion < RecommendedMinVersion)
+        else if (CurrentVersion != null && RecommendedMinVersion != null && CurrentVersion < RecommendedMinVersion)
 		{
 			StartCoroutine(ShowRecommendedUpdateDialog());
 		}

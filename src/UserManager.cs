@@ -125,13 +125,13 @@ public class UserManager : MonoBehaviour
 
     public void GetFBAvatar(string _FBId, Action<Sprite> _Callback, int _Size)
     {
-        StartCoroutine(GetFBAvatarCorotiune(_FBId, _Callback, _Size));
+        StartCoroutine(GetFBAvatarCoroutine(_FBId, _Callback, _Size));
     }
 
     /// <summary>
     /// Hands null for an empty id or a failed download.
     /// </summary>
-    public IEnumerator GetFBAvatarCorotiune(string _FBId, Action<Sprite> _Callback, int _Size)
+    public IEnumerator GetFBAvatarCoroutine(string _FBId, Action<Sprite> _Callback, int _Size)
     {
         if (string.IsNullOrEmpty(_FBId))
         {
@@ -176,12 +176,12 @@ public class UserManager : MonoBehaviour
         });
     }
 
-    public void SetTournamentSpunCount(int _SpinCount)
+    public void SetTournamentSpinCount(int _SpinCount)
     {
         m_TournamentSpinCount = _SpinCount;
     }
 
-    public int GetTournamentSpunCount()
+    public int GetTournamentSpinCount()
     {
         return m_TournamentSpinCount;
     }
