@@ -58,7 +58,7 @@ public class LeaderboardScript : MonoBehaviour
     YouCountryText.gameObject.SetActive(!UserManager.Instance.UserIsLock);
     YouCreditsText.gameObject.SetActive(!UserManager.Instance.UserIsLock);
     // Old rows are cleared before the request, so a failed request leaves the list empty.
-    ClearTournamentContent();
+    ClearLeaderboardContent();
     new LeaderboardDataRequest().SetLeaderboardShortCode("TOTAL_SCORE").SetEntryCount((long)LeaderboardPlayersCount).Send((response) =>
     {
       if (response.HasErrors)
@@ -141,7 +141,7 @@ public class LeaderboardScript : MonoBehaviour
     });
   }
 
-  private void ClearTournamentContent()
+  private void ClearLeaderboardContent()
   {
     int ChildCount = LeaderboardScrollRect.content.transform.childCount;
     // Walks backwards from the last child. Destroy only takes effect at the end of the frame.

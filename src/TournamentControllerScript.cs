@@ -113,22 +113,22 @@ public class TournamentControllerScript : MonoBehaviour
 			{
 				GSData CurrentTournamentGroup = m_TournamentsData[i];
 
-				bool m_Active = m_TournamentsData[i].GetBoolean("Active").Value;
+				bool IsActive = m_TournamentsData[i].GetBoolean("Active").Value;
 
-				string m_Type = CurrentTournamentGroup.GetString("ShortCode");
-				int m_PlayersCount = CurrentTournamentGroup.GetInt("PlayersCount").Value;
+				string Type = CurrentTournamentGroup.GetString("ShortCode");
+				int PlayersCount = CurrentTournamentGroup.GetInt("PlayersCount").Value;
 
-				string m_Name = CurrentTournamentGroup.GetString("Name");
-				string m_Description = CurrentTournamentGroup.GetString("Description");
+				string Name = CurrentTournamentGroup.GetString("Name");
+				string Description = CurrentTournamentGroup.GetString("Description");
 
 				CTournamentData NewData = new CTournamentData(
-					m_Type,
-					m_PlayersCount,
+					Type,
+					PlayersCount,
 					CurrentTournamentGroup.GetFloatList("PrizePoolPercent"),
-					m_Name, m_Description
+					Name, Description
 					);
 
-				UserManager.Instance.AddTournamentData(m_Type, NewData);
+				UserManager.Instance.AddTournamentData(Type, NewData);
 			}
 
             SelectTournamentGroupByIndex(0);
@@ -141,9 +141,9 @@ public class TournamentControllerScript : MonoBehaviour
 
 		GSData CurrentTournamentGroup = m_TournamentsData[_Index];
 
-		bool m_Active = CurrentTournamentGroup.GetBoolean("Active").Value;
+		bool IsActive = CurrentTournamentGroup.GetBoolean("Active").Value;
 
-		if (!m_Active)
+		if (!IsActive)
 		{
 			return;
 		}
@@ -171,7 +171,7 @@ public class TournamentControllerScript : MonoBehaviour
 
                 int EntryCost = CurrentEntrySumGroup.GetInt("Cost").Value;
 				int Bet = CurrentEntrySumGroup.GetInt("Bet").Value;
-				bool m_Active = CurrentEntrySumGroup.GetBoolean("Active").Value;
+				bool IsActive = CurrentEntrySumGroup.GetBoolean("Active").Value;
                 
 				int SpinCount = UserManager.Instance.GetTournamentSpinCount();
 				float TimeLeft = 0.0f;
@@ -214,7 +214,7 @@ public class TournamentControllerScript : MonoBehaviour
                     ID,
 					Type,
 					Bet,
-					m_Active,
+					IsActive,
 					SpinCount,
 					TimeLeft,
 					Score,
