@@ -188,7 +188,7 @@ public class CLeaderboard: MonoBehaviour
                             return;
                         }
 
-                        foreach (GameSparks.Api.Responses.AroundMeLeaderboardResponse._LeaderboardData player in AroundMeResponse.Data)
+                        foreach (AroundMeLeaderboardResponse._LeaderboardData player in AroundMeResponse.Data)
                         {
                             // Only the entry with the signed-in player's id fills the summary
                             // line; any other entry returned is skipped.

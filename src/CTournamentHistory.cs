@@ -167,7 +167,7 @@ public class CTournamentHistory : MonoBehaviour
 
                     long TimeStamp = SrvTime - StartTime;
                     long Deadline = TournamentTime + ConnectionTime;
-                    int PendingTime = Mathf.CeilToInt((float)(Deadline - TimeStamp) / (float)MsecInSec);
+                    int PendingTime = Mathf.CeilToInt((float)(Deadline - TimeStamp) / MsecInSec);
                     if (!IsComplete)
                     {
                         IsComplete = TimeStamp > TournamentTime;

@@ -59,7 +59,7 @@ public class LeaderboardScript : MonoBehaviour
     YouCreditsText.gameObject.SetActive(!UserManager.Instance.UserIsLock);
     // Old rows are cleared before the request, so a failed request leaves the list empty.
     ClearLeaderboardContent();
-    new LeaderboardDataRequest().SetLeaderboardShortCode("TOTAL_SCORE").SetEntryCount((long)LeaderboardPlayersCount).Send((response) =>
+    new LeaderboardDataRequest().SetLeaderboardShortCode("TOTAL_SCORE").SetEntryCount(LeaderboardPlayersCount).Send((response) =>
     {
       if (response.HasErrors)
         return;

@@ -195,7 +195,7 @@ public class TournamentControllerScript : MonoBehaviour
                         Score = EntryGroup.GetInt("Score").Value;
                         WinSum = EntryGroup.GetInt("WinSum").Value;
 
-                        IsBonusGameActive = EntryGroup.GetInt("IsBonusGameActive").Value == 1 ? true : false;
+                        IsBonusGameActive = EntryGroup.GetInt("IsBonusGameActive").Value == 1;
                         BonusIconType = EntryGroup.GetInt("BonusIconType").Value;
                         BonusSpinCount = EntryGroup.GetInt("BonusSpinCount").Value;
 

@@ -73,8 +73,8 @@ public class TournamentHistoryControllerScript : MonoBehaviour
 				int Place = EntryData.GetInt("Place").Value;
 				int Prize = EntryData.GetInt("Prize").Value;
 
-				bool IsComplete = EntryData.GetInt("IsComplete").Value == 1 ? true : false;
-				bool IsPrizeGot = EntryData.GetInt("IsPrizeGot").Value == 1 ? true : false;
+				bool IsComplete = EntryData.GetInt("IsComplete").Value == 1;
+				bool IsPrizeGot = EntryData.GetInt("IsPrizeGot").Value == 1;
 
 
 				if (IsPrizeGot)
@@ -86,7 +86,7 @@ public class TournamentHistoryControllerScript : MonoBehaviour
 				{
 					long ElapsedMsecs = SrvTime - StartTime;
 					long TotalMsecs = TournamentTime + ConnectTime;
-					int PendingSecs = Mathf.CeilToInt((float)(TotalMsecs - ElapsedMsecs) / (float)MsecInSec);
+					int PendingSecs = Mathf.CeilToInt((float)(TotalMsecs - ElapsedMsecs) / MsecInSec);
 
 					if (!IsComplete)
 					{
@@ -187,7 +187,7 @@ public class TournamentHistoryControllerScript : MonoBehaviour
 									TakePrize(ID, PlayerPrize, PlayerPlace);
 								}
 
-								m_MatchesData.Add(new CHistoryData(ID, Type, Date, StartTime, EntryCost, PlayerPlace, PlayerPrize, 0, PlayerPrize > 0 ? true : false));
+								m_MatchesData.Add(new CHistoryData(ID, Type, Date, StartTime, EntryCost, PlayerPlace, PlayerPrize, 0, PlayerPrize > 0));
 								OnTreatedMatchesRequest();
 							});
 						}

@@ -92,8 +92,6 @@ public class UpdateControllerScript : MonoBehaviour
 
     IEnumerator LoadOneImageFromWEB(string SourceUrl, string DestFileName)
     {
-		string storeFileName = DestFileName;
-
 		//create a texture to load the texture to.
 		Texture2D texture = new Texture2D(2, 2);
 		
@@ -107,7 +105,7 @@ public class UpdateControllerScript : MonoBehaviour
 		//Load into texture
         tw.LoadImageIntoTexture(texture);
 
-		bool hasError = !(tw.error == null);
+		bool hasError = tw.error != null;
 		
 		tw.Dispose();
 		tw = null;
@@ -116,7 +114,7 @@ public class UpdateControllerScript : MonoBehaviour
 		{
 			
 			byte[] bytes = texture.EncodeToPNG();
-			File.WriteAllBytes(storeFileName, bytes);
+			File.WriteAllBytes(DestFileName, bytes);
 
 			LoadImageFromFile(DestFileName);
 		}
