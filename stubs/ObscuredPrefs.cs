@@ -53,7 +53,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
     public static void Save()
     {
-      Directory.CreateDirectory(s_Folder ?? Application.persistentDataPath);
+      Directory.CreateDirectory(Application.persistentDataPath);
       File.WriteAllText(Path.Combine(Application.persistentDataPath, "prefs.json"), JsonSerializer.Serialize(Values));
     }
   }
